@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Media;
-using Android.OS;
 using System.Threading.Tasks;
 
 namespace CYRIVIA.Mobile.Services;

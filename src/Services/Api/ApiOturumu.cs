@@ -1,4 +1,3 @@
-using CYRIVIA.Mobile.Helpers;
 using Microsoft.Maui.Storage;
 
 namespace CYRIVIA.Mobile.Services.Api;

@@ -109,7 +109,7 @@ namespace CYRIVIA.Mobile.Services.Api
             catch (Exception ex)
             {
                 SonHata = AgHatasiMetni(ex);
-                return ApiSonuc<bool>.Basarisiz(SonHata);
+                return ApiSonuc<bool>.Basarisiz(SonHata, 0);
             }
         }
 
@@ -324,7 +324,7 @@ namespace CYRIVIA.Mobile.Services.Api
                 catch (Exception ex)
                 {
                     SonHata = AgHatasiMetni(ex);
-                    return ApiSonuc<T>.Basarisiz(SonHata);
+                    return ApiSonuc<T>.Basarisiz(SonHata, 0);
                 }
                 finally
                 {

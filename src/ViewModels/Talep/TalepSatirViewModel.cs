@@ -340,8 +340,8 @@ public partial class TalepSatirViewModel : ObservableObject
 
             GecmisYukleniyor = true;
             var s = Satir.ProductId is { } pid
-                ? await _operasyon.TalepGecmisAsync(productId: pid, cancellationToken: cts.Token)
-                : await _operasyon.TalepGecmisAsync(serbestAd: Satir.Ad, cancellationToken: cts.Token);
+                ? await _operasyon.TalepGecmisAsync(pid, null, cts.Token)
+                : await _operasyon.TalepGecmisAsync(null, Satir.Ad, cts.Token);
 
             if (cts.IsCancellationRequested)
             {
