@@ -7,6 +7,12 @@ namespace CYRIVIA.Mobile.Genel
         public AppShell()
         {
             InitializeComponent();
+            Routing.RegisterRoute("sifredegistir", typeof(SifreDegistirPage));
+            Routing.RegisterRoute("ayarlar", typeof(GenelAyarlarPage));
+            Routing.RegisterRoute("yakinda", typeof(YakindaPage));
+            Routing.RegisterRoute("destekpanel", typeof(Views.Destek.DestekPanelPage));
+            Routing.RegisterRoute("destekolustur", typeof(Views.Destek.DestekOlusturPage));
+            Routing.RegisterRoute("destektaleplerim", typeof(Views.Destek.DestekTaleplerimPage));
         }
     }
 }

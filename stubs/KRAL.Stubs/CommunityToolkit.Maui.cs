@@ -52,3 +52,12 @@ namespace CommunityToolkit.Maui.Converters
         public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 }
+
+namespace CommunityToolkit.Maui
+{
+    public static class AppBuilderExtensions
+    {
+        /// <summary>Loads this assembly, so the XAML loader finds the toolkit's xmlns.</summary>
+        public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
+    }
+}

@@ -1,0 +1,17 @@
+var p = KRAL.Telefon.Telefon.Baslat("kral-telefon.json", "http://127.0.0.1:5080/");
+var shell = Shell.Current!;
+shell.Navigated += (s, e) => Console.WriteLine("navigated " + e.Current.Location);
+var sc = shell.CurrentItem!.CurrentItem!.CurrentItem!;
+var page = ((IShellContentController)sc).GetOrCreateContent();
+page.Appearing += (s, e) => Console.WriteLine("appearing login");
+await Task.Delay(300);
+Console.WriteLine("login created");
+await shell.GoToAsync("//pano");
+var page2 = ((IShellContentController)shell.CurrentItem!.CurrentItem!.CurrentItem!).GetOrCreateContent();
+page2.Appearing += (s, e) => Console.WriteLine("appearing pano");
+await shell.GoToAsync("ayarlar");
+Shell.Current.CurrentPage.Appearing += (s, e) => Console.WriteLine("appearing ayarlar");
+await shell.GoToAsync("yakinda?baslik=Bordro");
+await shell.GoToAsync("..");
+await shell.GoToAsync("..");
+Console.WriteLine(Shell.Current!.CurrentPage);
