@@ -13,6 +13,11 @@ namespace CYRIVIA.Mobile.Genel
             Routing.RegisterRoute("destekpanel", typeof(Views.Destek.DestekPanelPage));
             Routing.RegisterRoute("destekolustur", typeof(Views.Destek.DestekOlusturPage));
             Routing.RegisterRoute("destektaleplerim", typeof(Views.Destek.DestekTaleplerimPage));
+            Routing.RegisterRoute("taleppanel", typeof(Mobile.Views.Talep.TalepPanelPage));
+            Routing.RegisterRoute("talepolustur", typeof(Mobile.Views.Talep.TalepOlusturPage));
+            Routing.RegisterRoute("taleplerim", typeof(Mobile.Views.Talep.TaleplerimPage));
+            Routing.RegisterRoute("talepdetay", typeof(Mobile.Views.Talep.TalepDetayPage));
+            Routing.RegisterRoute("talepsatir", typeof(Mobile.Views.Talep.TalepSatirPage));
         }
     }
 }

@@ -5,6 +5,8 @@ using CYRIVIA.Mobile.Genel.ViewModels.Destek;
 using CYRIVIA.Mobile.Genel.Views;
 using CYRIVIA.Mobile.Genel.Views.Destek;
 using CYRIVIA.Mobile.Services.Api;
+using CYRIVIA.Mobile.ViewModels.Talep;
+using CYRIVIA.Mobile.Views.Talep;
 
 namespace CYRIVIA.Mobile.Genel;
 
@@ -30,6 +32,11 @@ public static class MauiProgram
         s.AddTransient<DestekOlusturPage>().AddTransient<DestekOlusturViewModel>();
         s.AddTransient<DestekTaleplerimPage>().AddTransient<DestekTaleplerimViewModel>();
         s.AddTransient<DestekHavuzViewModel>();
+        s.AddTransient<TalepPanelPage>().AddTransient<TalepPanelViewModel>();
+        s.AddTransient<TalepOlusturPage>().AddTransient<TalepOlusturViewModel>();
+        s.AddTransient<TalepSatirPage>().AddTransient<TalepSatirViewModel>();
+        s.AddTransient<TaleplerimPage>().AddTransient<TaleplerimViewModel>();
+        s.AddTransient<TalepDetayPage>().AddTransient<TalepDetayViewModel>();
         s.AddTransient<OnayMerkeziViewModel>();
         s.AddTransient<PdksViewModel>();
 

@@ -10,8 +10,6 @@ namespace CYRIVIA.Mobile.ViewModels.Talep;
 /// Talep satır kalemi. Satır ekranı (kodu / birim) ve tedarikçi seçim popup'ı aynı <see cref="Satir"/>
 /// nesnesini düzenler; popup kapanınca QueryProperty ile satır geri döner.
 /// </summary>
-[QueryProperty(nameof(Satir), "Satir")]
-[QueryProperty(nameof(Birimler), "Birimler")]
 public partial class TalepSatirViewModel : ObservableObject
 {
     private readonly OperasyonApiServisi _operasyon;

@@ -61,6 +61,17 @@ public partial class TaleplerimViewModel : ObservableObject
         }
     }
 
+    /// <summary>Sonraki sayfa: listedeki kadarını atlayıp 50 talep daha ekler.</summary>
+    [RelayCommand]
+    private async Task DahaFazlaAsync()
+    {
+        if (Yukleniyor) return;
+        var sonuc = await _operasyon.TaleplerimAsync(Talepler.Count, 50);
+        if (sonuc.BasariliMi && sonuc.Veri is not null)
+            foreach (var m in sonuc.Veri)
+                Talepler.Add(new TalepSatiri(m));
+    }
+
     [RelayCommand]
     private async Task DetayAsync(TalepSatiri? satir)
     {

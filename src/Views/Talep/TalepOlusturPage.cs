@@ -138,7 +138,7 @@ public partial class TalepOlusturPage : ContentPage
 		};
 		aramaSonuclari.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(TalepOlusturViewModel.AramaSonuclari)));
 		aramaSonuclari.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(TalepOlusturViewModel.AramaSonucuVar)));
-		aramaSonuclari.ItemTemplate = new DataTemplate(AramaSonucuSablonu);
+		aramaSonuclari.ItemTemplate = UrunSonucuSablonu();
 		satirEkleYigini.Children.Add(aramaSonuclari);
 
 		var serbestGrid = new Grid
@@ -310,17 +310,145 @@ public partial class TalepOlusturPage : ContentPage
 		Content = anaGrid;
 	}
 
-	private object KaynakBul(string anahtar)
-	{
-		if (Resources.TryGetValue(anahtar, out var deger))
-			return deger;
-		return Application.Current.Resources[anahtar];
-	}
+	private object KaynakBul(string anahtar) => Kaynak(anahtar);
 
 	private static BindingBase TemaBaglantisi(Setter setter, object acik, object koyu)
 	{
 		var servisler = new XamlServiceProvider();
 		servisler.Add(typeof(IProvideValueTarget), new ValueTargetProvider(setter, setter.Property));
 		return ((IMarkupExtension<BindingBase>)new AppThemeBindingExtension { Light = acik, Dark = koyu }).ProvideValue(servisler);
+	}
+
+	private object Kaynak(string anahtar) =>
+		Resources.TryGetValue(anahtar, out var deger) ? deger : Application.Current!.Resources[anahtar];
+
+	private DataTemplate UrunSonucuSablonu() => new DataTemplate(() =>
+	{
+		var satir = new Grid
+		{
+			Padding = new Thickness(4, 6),
+			ColumnDefinitions =
+			{
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(GridLength.Auto)
+			},
+			ColumnSpacing = 8
+		};
+
+		var dokunma = new TapGestureRecognizer();
+		dokunma.SetBinding(TapGestureRecognizer.CommandProperty,
+			new Binding("UrunSecCommand",
+				source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(TalepOlusturViewModel))));
+		dokunma.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+		satir.GestureRecognizers.Add(dokunma);
+
+		var adEtiketi = new Label
+		{
+			FontSize = (double)Kaynak("FontSmall"),
+			LineBreakMode = LineBreakMode.TailTruncation
+		};
+		adEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(BarkodCozumu.Ad)));
+		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextPrimary"), (Color)Kaynak("TextPrimaryDark"));
+
+		var kodEtiketi = new Label
+		{
+			FontSize = (double)Kaynak("FontMicro")
+		};
+		kodEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextHint"), (Color)Kaynak("TextHintDark"));
+		kodEtiketi.SetBinding(Label.TextProperty, new MultiBinding
+		{
+			StringFormat = "{0} · {1}",
+			Bindings =
+			{
+				new Binding(nameof(BarkodCozumu.Kod)),
+				new Binding(nameof(BarkodCozumu.TemelBirimKodu))
+			}
+		});
+
+		var bilgiler = new VerticalStackLayout
+		{
+			Spacing = 0
+		};
+		Grid.SetColumn(bilgiler, 0);
+		bilgiler.Children.Add(adEtiketi);
+		bilgiler.Children.Add(kodEtiketi);
+		satir.Children.Add(bilgiler);
+
+		var ekleEtiketi = new Label
+		{
+			Text = "＋",
+			FontSize = 22,
+			VerticalOptions = LayoutOptions.Center,
+			TextColor = (Color)Kaynak("Success")
+		};
+		Grid.SetColumn(ekleEtiketi, 1);
+		satir.Children.Add(ekleEtiketi);
+
+		return satir;
+	});
+
+	// Taslak satırı kartı: ad, özet (AltMetin), miktar/birim; dokununca satır ekranı, ✕ ile silinir.
+	private object SatirSablonu()
+	{
+		var vmKaynagi = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(TalepOlusturViewModel));
+		var kart = new Border
+		{
+			StyleClass = new List<string> { "Card" },
+			Padding = new Thickness(12, 10)
+		};
+		var satir = new Grid
+		{
+			ColumnDefinitions = new ColumnDefinitionCollection(
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(GridLength.Auto)),
+			ColumnSpacing = 8
+		};
+
+		var bilgiler = new VerticalStackLayout { Spacing = 2 };
+		var acDokunma = new TapGestureRecognizer();
+		acDokunma.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(TalepOlusturViewModel.SatirAcCommand), source: vmKaynagi));
+		acDokunma.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+		bilgiler.GestureRecognizers.Add(acDokunma);
+		var adEtiketi = new Label
+		{
+			FontAttributes = FontAttributes.Bold,
+			FontSize = (double)Kaynak("FontSmall"),
+			LineBreakMode = LineBreakMode.TailTruncation
+		};
+		adEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(TaslakSatir.Ad)));
+		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextPrimary"), (Color)Kaynak("TextPrimaryDark"));
+		bilgiler.Children.Add(adEtiketi);
+		var altEtiketi = new Label { StyleClass = new List<string> { "MetaLabel" }, FontSize = (double)Kaynak("FontMicro") };
+		altEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(TaslakSatir.AltMetin)));
+		bilgiler.Children.Add(altEtiketi);
+		var miktarEtiketi = new Label { StyleClass = new List<string> { "MetaLabel" } };
+		miktarEtiketi.SetBinding(Label.TextProperty, new MultiBinding
+		{
+			StringFormat = "{0:0.##} {1}",
+			Bindings =
+			{
+				new Binding(nameof(TaslakSatir.Miktar)),
+				new Binding(nameof(TaslakSatir.BirimKodu))
+			}
+		});
+		bilgiler.Children.Add(miktarEtiketi);
+		satir.Children.Add(bilgiler);
+
+		var silEtiketi = new Label
+		{
+			Text = "✕",
+			FontSize = 20,
+			VerticalOptions = LayoutOptions.Center,
+			TextColor = (Color)Kaynak("Error")
+		};
+		var silDokunma = new TapGestureRecognizer();
+		silDokunma.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(TalepOlusturViewModel.SatirSilCommand), source: vmKaynagi));
+		silDokunma.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+		silEtiketi.GestureRecognizers.Add(silDokunma);
+		Grid.SetColumn(silEtiketi, 1);
+		satir.Children.Add(silEtiketi);
+
+		kart.Content = satir;
+		return kart;
 	}
 }
