@@ -130,24 +130,25 @@ public partial class TalepSatirPage : ContentPage
     {
         var irtibatSecici = new Picker
         {
+            Title = "İrtibat",
             ItemDisplayBinding = new Binding(nameof(IrtibatM.Ad))
         };
         irtibatSecici.SetBinding(Picker.ItemsSourceProperty, nameof(TalepSatirViewModel.Irtibatlar));
         irtibatSecici.SetBinding(Picker.SelectedItemProperty, nameof(TalepSatirViewModel.SeciliIrtibat), BindingMode.TwoWay);
 
-        var serbestFirma = new Entry();
+        var serbestFirma = new Entry { Placeholder = "Firma adı" };
         serbestFirma.SetBinding(Entry.TextProperty, nameof(TalepSatirViewModel.SerbestFirma), BindingMode.TwoWay);
 
-        var serbestKisi = new Entry();
+        var serbestKisi = new Entry { Placeholder = "Yetkili kişi" };
         serbestKisi.SetBinding(Entry.TextProperty, nameof(TalepSatirViewModel.SerbestKisi), BindingMode.TwoWay);
 
-        var serbestTelefon = new Entry();
+        var serbestTelefon = new Entry { Placeholder = "Telefon" };
         serbestTelefon.SetBinding(Entry.TextProperty, nameof(TalepSatirViewModel.SerbestTelefon), BindingMode.TwoWay);
 
-        var serbestEposta = new Entry();
+        var serbestEposta = new Entry { Placeholder = "E-posta" };
         serbestEposta.SetBinding(Entry.TextProperty, nameof(TalepSatirViewModel.SerbestEposta), BindingMode.TwoWay);
 
-        var serbestNot = new Editor();
+        var serbestNot = new Editor { Placeholder = "Not" };
         serbestNot.SetBinding(Editor.TextProperty, nameof(TalepSatirViewModel.SerbestNot), BindingMode.TwoWay);
 
         var serbestBolum = new VerticalStackLayout
