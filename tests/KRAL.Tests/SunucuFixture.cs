@@ -1,0 +1,29 @@
+using Microsoft.AspNetCore.Builder;
+
+namespace KRAL.Tests;
+
+/// <summary>The server stand-in (stubs/KRAL.Sunucu) on a free loopback port, shared by the tests of a run.</summary>
+public sealed class SunucuFixture : IAsyncLifetime
+{
+    private WebApplication? _uygulama;
+
+    /// <summary>The bound address, e.g. "http://127.0.0.1:PORT/".</summary>
+    public string Adres { get; private set; } = "";
+
+    public async Task InitializeAsync()
+    {
+        _uygulama = SunucuUygulamasi.Olustur(["--urls", "http://127.0.0.1:0"]);
+        await _uygulama.StartAsync();
+        Adres = _uygulama.Urls.First().TrimEnd('/') + "/";
+    }
+
+    public async Task DisposeAsync()
+    {
+        if (_uygulama == null) return;
+        await _uygulama.StopAsync();
+        await _uygulama.DisposeAsync();
+    }
+}
+
+[CollectionDefinition("Sunucu")]
+public class SunucuKoleksiyonu : ICollectionFixture<SunucuFixture> { }
