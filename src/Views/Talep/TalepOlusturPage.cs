@@ -167,6 +167,7 @@ public partial class TalepOlusturPage : ContentPage
 		Grid.SetColumn(birimCercevesi, 1);
 		var birimSecici = new Picker
 		{
+			Title = "Birim",
 			ItemDisplayBinding = new Binding(nameof(BirimOzet.Gosterim)),
 			FontSize = (double)KaynakBul("FontSmall")
 		};
@@ -240,7 +241,7 @@ public partial class TalepOlusturPage : ContentPage
 			StyleClass = new List<string> { "MetaLabel" }
 		});
 		var oncelikCercevesi = new Border { StyleClass = new List<string> { "FieldEntry" } };
-		var oncelikSecici = new Picker { FontSize = (double)KaynakBul("FontSmall") };
+		var oncelikSecici = new Picker { Title = "Öncelik", FontSize = (double)KaynakBul("FontSmall") };
 		oncelikSecici.SetBinding(Picker.ItemsSourceProperty, new Binding(nameof(TalepOlusturViewModel.OncelikSecenekleri)));
 		oncelikSecici.SetBinding(Picker.SelectedIndexProperty, new Binding(nameof(TalepOlusturViewModel.OncelikIndex)));
 		oncelikCercevesi.Content = oncelikSecici;

@@ -5,10 +5,7 @@ using CYRIVIA.Mobile.ViewModels.Talep;
 
 namespace CYRIVIA.Mobile.Views.Talep;
 
-// Shell sorgu değerlerini sayfaya verir; satır ve birimler görünüm modeline iletilir.
-[QueryProperty(nameof(Satir), "Satir")]
-[QueryProperty(nameof(Birimler), "Birimler")]
-public partial class TalepSatirPage : ContentPage
+public partial class TalepSatirPage : ContentPage, IQueryAttributable
 {
     public TalepSatirPage(TalepSatirViewModel vm)
     {
@@ -16,8 +13,14 @@ public partial class TalepSatirPage : ContentPage
         BindingContext = vm;
     }
 
-    public TaslakSatir Satir { set => ((TalepSatirViewModel)BindingContext).Satir = value; }
-    public ObservableCollection<BirimOzet> Birimler { set => ((TalepSatirViewModel)BindingContext).Birimler = value; }
+    // Shell sorgu değerlerini sayfaya verir; görünüm modeline iletilir. Birimler önce: satır atanınca seçilen
+    // birim, birim seçicisi listeyi almışken seçilsin (yoksa seçici seçimi boşaltır).
+    void IQueryAttributable.ApplyQueryAttributes(IDictionary<string, object> sorgu)
+    {
+        var vm = (TalepSatirViewModel)BindingContext;
+        vm.Birimler = (ObservableCollection<BirimOzet>)sorgu["Birimler"];
+        vm.Satir = (TaslakSatir)sorgu["Satir"];
+    }
 
     private static Binding VmBaglantisi(string yol) =>
         new(yol, source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(TalepSatirViewModel)));
