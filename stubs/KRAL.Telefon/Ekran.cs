@@ -56,6 +56,7 @@ public sealed class Ekran : IKullanici
             if (sayfa != _sonSayfa)
             {
                 _sonSayfa = sayfa;
+                Telefon.Etkinlestir(sayfa);
                 ((IPageController)sayfa).SendAppearing();
             }
             return sayfa;
@@ -141,8 +142,8 @@ public sealed class Ekran : IKullanici
             {
                 var sablon = liste.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(kalem, liste) : liste.ItemTemplate;
                 gorunum = sablon?.CreateContent() as View ?? new Label { Text = kalem.ToString() };
-                gorunum.Parent = liste;
                 gorunum.BindingContext = kalem;
+                gorunum.Parent = liste;
             }
             yeni[kalem] = gorunum;
             if (!gorunum.IsVisible) continue;

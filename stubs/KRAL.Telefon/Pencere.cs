@@ -1,5 +1,6 @@
 // Phone stand-in: the dispatcher, the window and its handler, and the answers to alerts, prompts and
 // action sheets, around the real MauiProgram.CreateMauiApp(). No platform renders anything here.
+using System.Reflection;
 using CYRIVIA.Mobile.Genel;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Dispatching;
@@ -105,6 +106,17 @@ public static class Telefon
         if (pencere.Page is Shell shell)
             shell.CurrentItem ??= shell.Items[0];
         ((IWindow)pencere).Activated();
+        // Dialogs: the window's alert manager subscribes when its page gets a handler, which no page gets here,
+        // and a page hands a dialog on only once it is "platform enabled"; both are done by hand.
+        var yonetici = typeof(Window).GetProperty("AlertManager", Ozel)!.GetValue(pencere)!;
+        yonetici.GetType().GetMethod("Subscribe")!.Invoke(yonetici, null);
+        Etkinlestir(pencere.Page!);
         return pencere;
     }
+
+    private const BindingFlags Ozel = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    /// <summary>Marks a page as shown on the platform, so its DisplayAlert/ActionSheet/Prompt reach the user.</summary>
+    public static void Etkinlestir(Page sayfa) =>
+        typeof(VisualElement).GetProperty("IsPlatformEnabled", Ozel)!.SetValue(sayfa, true);
 }
