@@ -70,8 +70,8 @@ public sealed class Ekran : IKullanici
         var sayfa = Sayfa;
         _ogeler = new();
         _metin = new();
-        _mesgul = sayfa.IsBusy;
-        _metin.AppendLine($"── {sayfa.GetType().Name} {sayfa.Title} ({Shell.Current!.CurrentState?.Location}) ──");
+        _mesgul = false;
+        _metin.AppendLine($"── {sayfa.GetType().Name}{(string.IsNullOrEmpty(sayfa.Title) ? "" : " · " + sayfa.Title)} ({Shell.Current!.CurrentState?.Location}) ──");
         Gez(sayfa, 0, false);
         return _metin.ToString();
     }
@@ -98,7 +98,7 @@ public sealed class Ekran : IKullanici
                 return;
             case Picker p:
                 var secenekler = string.Join(" · ", p.Items.Select((s, i) => $"{i}:{s}"));
-                Satir(girinti, new Oge(p, p.Title ?? ""), $"{p.Title} ▾ {p.SelectedItem ?? "—"}  ({secenekler})");
+                Satir(girinti, new Oge(p, p.Title ?? ""), $"{p.Title} ▾ {p.SelectedItem ?? "—"}  ({secenekler})".TrimStart());
                 return;
             case DatePicker d:
                 Satir(girinti, new Oge(d, ""), $"📅 {d.Date:yyyy-MM-dd}");

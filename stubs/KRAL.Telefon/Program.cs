@@ -45,7 +45,7 @@ while (await konsol.Satir() is { } satir)
         switch (p[0])
         {
             case "cik": return;
-            case "yardim": Console.Write(Yardim); continue;
+            case "yardim": Console.WriteLine(Yardim); continue;
             case "dokun" when p.Length >= 2: await ekran.Dokun(string.Join(' ', p[1..])); break;
             case "yaz" when p.Length >= 2: await ekran.Yaz(p[1], p.Length > 2 ? p[2] : ""); break;
             case "sec" when p.Length == 3: await ekran.Sec(p[1], p[2]); break;
