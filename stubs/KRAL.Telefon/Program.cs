@@ -14,6 +14,7 @@ const string Yardim = """
       sec N i            seçicide i. seçeneği seç (0'dan; ya da seçeneğin adı)
       tarih N yyyy-MM-dd tarih seç
       geri               telefonun geri tuşu
+      pano metin         panoya metin kopyala (ör. bir ürün linki)
       goster             ekranı yeniden yaz
       yardim             bu yardım
       cik                çık
@@ -51,6 +52,7 @@ while (await konsol.Satir() is { } satir)
             case "sec" when p.Length == 3: await ekran.Sec(p[1], p[2]); break;
             case "tarih" when p.Length == 3: await ekran.Tarih(p[1], DateTime.ParseExact(p[2], "yyyy-MM-dd", null)); break;
             case "geri": await ekran.Geri(); break;
+            case "pano" when p.Length >= 2: await Essentials.Pano.SetTextAsync(string.Join(' ', p[1..])); break;
             case "goster": await ekran.Bekle(); break;
             default: Console.WriteLine("Anlaşılmadı; komutlar için: yardim"); continue;
         }
