@@ -13,6 +13,9 @@ namespace CYRIVIA.Mobile.Genel
             Routing.RegisterRoute("destekpanel", typeof(Views.Destek.DestekPanelPage));
             Routing.RegisterRoute("destekolustur", typeof(Views.Destek.DestekOlusturPage));
             Routing.RegisterRoute("destektaleplerim", typeof(Views.Destek.DestekTaleplerimPage));
+            Routing.RegisterRoute("destekhavuz", typeof(Views.Destek.DestekHavuzPage));
+            Routing.RegisterRoute("onaymerkezi", typeof(OnayMerkeziPage));
+            Routing.RegisterRoute("pdks", typeof(PdksPage));
         }
     }
 }

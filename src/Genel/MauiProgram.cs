@@ -30,8 +30,11 @@ public static class MauiProgram
         s.AddTransient<DestekOlusturPage>().AddTransient<DestekOlusturViewModel>();
         s.AddTransient<DestekTaleplerimPage>().AddTransient<DestekTaleplerimViewModel>();
         s.AddTransient<DestekHavuzViewModel>();
+        s.AddTransient<DestekHavuzPage>();
         s.AddTransient<OnayMerkeziViewModel>();
+        s.AddTransient<OnayMerkeziPage>();
         s.AddTransient<PdksViewModel>();
+        s.AddTransient<PdksPage>();
 
         return builder.Build();
     }
