@@ -200,6 +200,10 @@ public class GenelTests(SunucuFixture sunucu)
 
         await servis.PlanlaAsync(TimeSpan.FromHours(22), TimeSpan.FromHours(6), giris, true);
         Assert.False(merkez.Planlananlar.ContainsKey(9102));
+
+        // not clocked in, the entry target already past: cancelled, not shown
+        await servis.PlanlaAsync(DateTime.Now.AddHours(-1) - DateTime.Today, null, null, false);
+        Assert.False(merkez.Planlananlar.ContainsKey(9101));
     }
 
     [Fact]
