@@ -313,10 +313,9 @@ public static class SunucuUygulamasi
         api.MapPost("/support/requests/{id:int}/resolve", (HttpContext c, int id, CozumGovde? g) =>
         {
             if (DestekBul(c, id, true, out var d) is { } h) return h;
-            if (string.IsNullOrWhiteSpace(g?.ResolutionNote)) return Hata(400, "Çözüm notu gerekli.");
             if (d.AtananId != K(c).Id) return Hata(403, "Bu talep size atanmamış.");
             if (d.Durum is not (1 or 2)) return Hata(409, "Talep çözülebilir durumda değil.");
-            (d.Durum, d.CozumNotu) = (3, g.ResolutionNote.Trim());
+            (d.Durum, d.CozumNotu) = (3, g?.ResolutionNote?.Trim()); // the note is optional in the app
             return Results.Json(DestekM(d));
         });
         api.MapPost("/support/requests/{id:int}/close", (HttpContext c, int id) =>
