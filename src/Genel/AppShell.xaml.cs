@@ -18,6 +18,9 @@ namespace CYRIVIA.Mobile.Genel
             Routing.RegisterRoute("taleplerim", typeof(Mobile.Views.Talep.TaleplerimPage));
             Routing.RegisterRoute("talepdetay", typeof(Mobile.Views.Talep.TalepDetayPage));
             Routing.RegisterRoute("talepsatir", typeof(Mobile.Views.Talep.TalepSatirPage));
+            Routing.RegisterRoute("destekhavuz", typeof(Views.Destek.DestekHavuzPage));
+            Routing.RegisterRoute("onaymerkezi", typeof(OnayMerkeziPage));
+            Routing.RegisterRoute("pdks", typeof(PdksPage));
         }
     }
 }

@@ -31,14 +31,14 @@ public static class MauiProgram
         s.AddTransient<DestekPanelPage>().AddTransient<DestekPanelViewModel>();
         s.AddTransient<DestekOlusturPage>().AddTransient<DestekOlusturViewModel>();
         s.AddTransient<DestekTaleplerimPage>().AddTransient<DestekTaleplerimViewModel>();
-        s.AddTransient<DestekHavuzViewModel>();
+        s.AddTransient<DestekHavuzPage>().AddTransient<DestekHavuzViewModel>();
         s.AddTransient<TalepPanelPage>().AddTransient<TalepPanelViewModel>();
         s.AddTransient<TalepOlusturPage>().AddTransient<TalepOlusturViewModel>();
         s.AddTransient<TalepSatirPage>().AddTransient<TalepSatirViewModel>();
         s.AddTransient<TaleplerimPage>().AddTransient<TaleplerimViewModel>();
         s.AddTransient<TalepDetayPage>().AddTransient<TalepDetayViewModel>();
-        s.AddTransient<OnayMerkeziViewModel>();
-        s.AddTransient<PdksViewModel>();
+        s.AddTransient<OnayMerkeziPage>().AddTransient<OnayMerkeziViewModel>();
+        s.AddTransient<PdksPage>().AddTransient<PdksViewModel>();
 
         return builder.Build();
     }
