@@ -98,7 +98,7 @@ public sealed class Ekran : IKullanici
                 return;
             case Picker p:
                 var secenekler = string.Join(" · ", p.Items.Select((s, i) => $"{i}:{s}"));
-                Satir(girinti, new Oge(p, p.Title ?? ""), $"{p.Title} ▾ {p.SelectedItem ?? "—"}  ({secenekler})".TrimStart());
+                Satir(girinti, new Oge(p, p.Title ?? ""), $"{p.Title} ▾ {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "—")}  ({secenekler})".TrimStart());
                 return;
             case DatePicker d:
                 Satir(girinti, new Oge(d, ""), $"📅 {d.Date:yyyy-MM-dd}");

@@ -21,6 +21,10 @@ const string Yardim = """
     Uygulama bir soru sorduğunda cevap bir sonraki satırdır (evet/hayır, düğme adı, numara ya da metin).
     """;
 
+// The phone is set to Turkish, as its users are.
+System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+
 string sunucu = "http://127.0.0.1:5080/", depo = "kral-telefon.json";
 for (var i = 0; i + 1 < args.Length; i += 2)
 {
