@@ -162,6 +162,9 @@ public class GenelTests(SunucuFixture sunucu)
         Assert.Contains("<PDKS>", pano);
         Assert.DoesNotContain("<Onaylar>", pano);
         // the PDKS reminders were worked out from the server's shift (scheduled or, past their time, cancelled)
+        // (the dashboard starts this without waiting for it, so allow it a moment)
+        for (var i = 0; i < 50 && !LocalNotificationCenter.Current.Planlananlar.ContainsKey(9101) && !LocalNotificationCenter.Current.IptalEdilenler.Contains(9101); i++)
+            await Task.Delay(100);
         Assert.True(LocalNotificationCenter.Current.Planlananlar.ContainsKey(9101) || LocalNotificationCenter.Current.IptalEdilenler.Contains(9101));
 
         await ekran.Dokun("Destek");
