@@ -23,6 +23,7 @@ public partial class TalepOlusturViewModel : ObservableObject
         _operasyon = operasyon;
         _islemAnahtari = operasyon.Api.YeniIslemAnahtari();
         Satirlar.CollectionChanged += (_, _) => OnPropertyChanged(nameof(SatirYok));
+        AramaSonuclari.CollectionChanged += (_, _) => OnPropertyChanged(nameof(AramaSonucuVar));
     }
 
     /// <summary>Düzenlenen taslağın kimliği (<c>duzenle</c> sorgusu); 0 = yeni talep.</summary>
@@ -138,7 +139,6 @@ public partial class TalepOlusturViewModel : ObservableObject
 
             AramaSonuclari.Clear();
             foreach (var s in sonuclar) AramaSonuclari.Add(s);
-            OnPropertyChanged(nameof(AramaSonucuVar));
         }
         catch (OperationCanceledException)
         {
@@ -164,7 +164,6 @@ public partial class TalepOlusturViewModel : ObservableObject
         });
         AramaMetni = "";
         AramaSonuclari.Clear();
-        OnPropertyChanged(nameof(AramaSonucuVar));
         Durum(null);
     }
 

@@ -276,7 +276,7 @@ public partial class TalepDetayPage : ContentPage
 
         var fiyat = new Label { StyleClass = new List<string> { "MetaLabel" } };
         fiyat.SetBinding(Label.TextProperty, new Binding(nameof(TalepSatirM.TahminiBirimFiyat), stringFormat: "~{0:N2} ₺/birim"));
-        fiyat.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(TalepSatirM.TahminiBirimFiyat), converter: new IsNotNullConverter()));
+        fiyat.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(TalepSatirM.TahminiBirimFiyat), converter: (IValueConverter)Kaynak("IsNotNullConverter")));
         fiyat.SetValue(Label.FontSizeProperty, Kaynak("FontMicro"));
         yigin.Children.Add(fiyat);
 
