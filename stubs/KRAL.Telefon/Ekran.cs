@@ -9,6 +9,7 @@
 //   await ekran.Sec("Öncelik", "Yüksek");    // Picker by number or title; the item by index (0-based) or text
 //   await ekran.Tarih("4", new DateTime(2025, 1, 31));  // DatePicker by number
 //   await ekran.Geri();                      // the phone's back button
+//   await ekran.Cek();                       // pull the page's list down (RefreshView)
 //   ekran.Sayfa                              // the page shown (Appearing sent the first time it shows)
 // Each action waits until the app settles: the command's task, then the screen unchanged for 300 ms with no busy
 // indicator (at most 10 s, dialogs waiting for an answer not counted). Dialogs (DisplayAlert/ActionSheet/Prompt)
@@ -271,6 +272,15 @@ public sealed class Ekran : IKullanici
         if (Shell.Current!.CurrentItem.CurrentItem.Stack.Count <= 1)
             throw new InvalidOperationException("Geri gidilecek sayfa yok.");
         await Bekle(Shell.Current.GoToAsync(".."));
+    }
+
+    /// <summary>Pull to refresh: the platform turns the RefreshView's indicator on, as a finger pulling the list does.</summary>
+    public Task Cek()
+    {
+        var yenile = ((IVisualTreeElement)Sayfa).GetVisualTreeDescendants().OfType<RefreshView>().FirstOrDefault()
+            ?? throw new InvalidOperationException("Ekranda çekilecek liste yok.");
+        ((IRefreshView)yenile).IsRefreshing = true;
+        return Bekle(Gorev(yenile.Command));
     }
 
     private static Task? Gorev(ICommand? komut) => (komut as IAsyncRelayCommand)?.ExecutionTask;

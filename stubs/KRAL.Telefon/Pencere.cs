@@ -90,6 +90,9 @@ public static class Telefon
     /// real app and opens its window on the first page of AppShell.</summary>
     public static Window Baslat(string depoYolu, string sunucuAdresi)
     {
+        // The phone is set to Turkish, as its users are (the program and the tests alike).
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
         Essentials.Kur(depoYolu);
         DispatcherProvider.SetCurrent(new TelefonDispatcher());
         CYRIVIA.Mobile.Services.Api.CyriviaApiClient.ApiAdresiAyarla(sunucuAdresi);

@@ -14,16 +14,13 @@ const string Yardim = """
       sec N i            seçicide i. seçeneği seç (0'dan; ya da seçeneğin adı)
       tarih N yyyy-MM-dd tarih seç
       geri               telefonun geri tuşu
+      cek                listeyi aşağı çek (yenile)
       pano metin         panoya metin kopyala (ör. bir ürün linki)
       goster             ekranı yeniden yaz
       yardim             bu yardım
       cik                çık
     Uygulama bir soru sorduğunda cevap bir sonraki satırdır (evet/hayır, düğme adı, numara ya da metin).
     """;
-
-// The phone is set to Turkish, as its users are.
-System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("tr-TR");
-System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
 
 string sunucu = "http://127.0.0.1:5080/", depo = "kral-telefon.json";
 for (var i = 0; i + 1 < args.Length; i += 2)
@@ -56,6 +53,7 @@ while (await konsol.Satir() is { } satir)
             case "sec" when p.Length == 3: await ekran.Sec(p[1], p[2]); break;
             case "tarih" when p.Length == 3: await ekran.Tarih(p[1], DateTime.ParseExact(p[2], "yyyy-MM-dd", null)); break;
             case "geri": await ekran.Geri(); break;
+            case "cek": await ekran.Cek(); break;
             case "pano" when p.Length >= 2: await Essentials.Pano.SetTextAsync(string.Join(' ', p[1..])); break;
             case "goster": await ekran.Bekle(); break;
             default: Console.WriteLine("Anlaşılmadı; komutlar için: yardim"); continue;

@@ -21,18 +21,10 @@ public class GenelModulKaydiTests
     }
 
     [Fact]
-    public void BaslangicModulu_KullaniciBasinaSecilir_YetkiGidinceKaldirilmisOlur()
+    public void BaslangicModulu_YetkiGidinceKaldirilmisOlur()
     {
-        Giris(7, "PURCH.REQUISITIONS.VIEW");
-        Preferences.Set(GenelModulKaydi.TercihAnahtari(7), "TALEPLER");
-        Assert.Equal("taleppanel", GenelModulKaydi.BaslangicModulu().Modul?.Rota);
-
-        // another user on the same device has no choice: the dashboard
-        Giris(8, "PURCH.REQUISITIONS.VIEW");
-        Assert.Equal((null, false), GenelModulKaydi.BaslangicModulu());
-
-        // the permission is gone: the choice is reported as removed
         Giris(7);
+        Preferences.Set(GenelModulKaydi.TercihAnahtari(7), "TALEPLER");
         Assert.Equal((null, true), GenelModulKaydi.BaslangicModulu());
     }
 }

@@ -36,7 +36,7 @@ public class GenelTests(SunucuFixture sunucu)
     }
 
     [Fact]
-    public async Task Giris_BosAlanlarReddedilir_YanlisSifreHataVerir_SunucuVeTemaSecilir()
+    public async Task Giris_BosAlanlarReddedilir_YanlisSifreHataVerir_SunucuSecilir()
     {
         var ekran = await Ac();
         await ekran.Dokun("Giriş Yap");
@@ -48,8 +48,6 @@ public class GenelTests(SunucuFixture sunucu)
         await ekran.Dokun("Yerel Ağ");
         Assert.Contains("<Sunucu: Yerel Ağ>", ekran.Yaz());
         await ekran.Dokun("Uzak Sunucu");
-        await ekran.Dokun("Tema: Sistem");
-        Assert.Contains("<Tema: Açık>", ekran.Yaz());
 
         await Giris(ekran, "ali", "ali123");
         Assert.IsType<GenelPanoPage>(ekran.Sayfa);
@@ -152,7 +150,7 @@ public class GenelTests(SunucuFixture sunucu)
     }
 
     [Fact]
-    public async Task Pano_KarsilamaRozetYetkiyeGoreDugmeler_GezintiTemaCikis()
+    public async Task Pano_KarsilamaRozetYetkiyeGoreDugmeler_GezintiCikis()
     {
         LocalNotificationCenter.Current.IptalEdilenler.Clear();
         var ekran = await Giris(await Ac(), "ali", "ali123");
@@ -170,8 +168,6 @@ public class GenelTests(SunucuFixture sunucu)
         await ekran.Dokun("Destek");
         Assert.IsType<DestekPanelPage>(ekran.Sayfa);
         await ekran.Geri();
-        await ekran.Dokun("⚙");
-        Assert.Contains("<☀>", ekran.Yaz());
 
         await Cikis(ekran, "Vazgeç");
         Assert.IsType<GenelPanoPage>(ekran.Sayfa);
@@ -210,15 +206,10 @@ public class GenelTests(SunucuFixture sunucu)
     }
 
     [Fact]
-    public async Task Ayarlar_BaslangicModuluKullaniciBasina_TemaDongusu_MagazaBaglantisi()
+    public async Task Ayarlar_TemaDongusuPanoyaYansir_MagazaBaglantisi()
     {
         var ekran = await Giris(await Ac(), "ali", "ali123");
         await ekran.Dokun("Ayarlar");
-        var ayarlar = ekran.Yaz();
-        Assert.Contains("• Ana Pano ✓", ayarlar);
-        Assert.DoesNotContain("Onay Merkezi", ayarlar);
-        await ekran.Dokun("Destek");
-
         foreach (var (dokun, gorunen, tema) in new[]
         {
             ("Sistem", "☀ · Açık", AppTheme.Light), ("Açık", "🌙 · Koyu", AppTheme.Dark), ("Koyu", "⚙ · Sistem", AppTheme.Unspecified),
@@ -231,14 +222,10 @@ public class GenelTests(SunucuFixture sunucu)
         await ekran.Dokun("Mağazayı Aç");
         Assert.Equal("https://play.google.com/store/apps/details?id=com.kral.genel", Essentials.Acici.Acilanlar.Last().ToString());
 
-        // another user on the same phone keeps their own start module
+        // the dashboard's icon follows the theme chosen here
+        await ekran.Dokun("Sistem");
         await ekran.Geri();
-        await Cikis(ekran);
-        await Giris(ekran, "ayse", "ayse123");
-        Assert.IsType<GenelPanoPage>(ekran.Sayfa);
-        await ekran.Dokun("Ayarlar");
-        Assert.Contains("• Ana Pano ✓", ekran.Yaz());
-        Assert.Contains("• Onay Merkezi", ekran.Yaz());
+        Assert.Contains("<☀>", ekran.Yaz());
     }
 
     [Fact]

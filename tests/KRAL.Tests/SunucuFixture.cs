@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Builder;
 
 namespace KRAL.Tests;
@@ -10,9 +11,13 @@ public sealed class SunucuFixture : IAsyncLifetime
     /// <summary>The bound address, e.g. "http://127.0.0.1:PORT/".</summary>
     public string Adres { get; private set; } = "";
 
+    /// <summary>The paths of the requests the server got.</summary>
+    public ConcurrentQueue<string> Istekler { get; } = new();
+
     public async Task InitializeAsync()
     {
         _uygulama = SunucuUygulamasi.Olustur(["--urls", "http://127.0.0.1:0"]);
+        _uygulama.Use((istek, sonraki) => { Istekler.Enqueue(istek.Request.Path); return sonraki(istek); });
         await _uygulama.StartAsync();
         Adres = _uygulama.Urls.First().TrimEnd('/') + "/";
     }

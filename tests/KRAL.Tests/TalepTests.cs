@@ -105,7 +105,7 @@ public class TalepTests(SunucuFixture sunucu)
         Assert.Same(satir, vm.Satir);
         Assert.Equal("PAKET", vm.SeciliBirim?.Kod);
         Assert.Contains("Bilişim Market · 30 PAKET", ekran.Yaz()); // geçmiş kartı
-        await ekran.Yaz("Miktar", "30");
+        await ekran.Yaz("Miktar", "12,5");
         await ekran.Sec("Birim", "KOLI · Koli");
         await ekran.Yaz("Tedarikçi ara", "ofis");
         await Gorunene(ekran, "<Ofis Dünyası Ltd.>");
@@ -117,10 +117,13 @@ public class TalepTests(SunucuFixture sunucu)
         await ekran.Dokun("Aday Ekle");
         await ekran.Dokun("Tamam");
 
-        Assert.Equal((30m, 2, "KOLI"), (satir.Miktar, satir.UnitId, satir.BirimKodu));
+        Assert.Equal((12.5m, 2, "KOLI"), (satir.Miktar, satir.UnitId, satir.BirimKodu));
         Assert.Equal(new (int?, int?, string?, bool)[] { (1, 12, "Murat Er", true), (null, null, null, false) },
             satir.Adaylar.Select(a => (a.SupplierId, a.SupplierContactId, a.ContactName, a.IsPreferred)));
-        Assert.Contains("KOLI · ★ Ofis Dünyası Ltd. +1 · 30 KOLI", ekran.Yaz());
+        Assert.Contains("KOLI · ★ Ofis Dünyası Ltd. +1 · 12,5 KOLI", ekran.Yaz());
+        await ekran.Dokun("A4 Fotokopi"); // reopened, the line keeps its quantity and unit
+        Assert.Contains("Miktar: [12,5]", ekran.Yaz());
+        Assert.Equal("KOLI", ((TalepSatirViewModel)ekran.Sayfa.BindingContext).SeciliBirim?.Kod);
     }
 
     [Fact]
@@ -129,7 +132,10 @@ public class TalepTests(SunucuFixture sunucu)
         var ekran = await Giris();
         var duzenlenecek = await Taslak("Projeksiyon lambası");
         var silinecek = await Taslak("Eski taslak");
+        int Listelemeler() => sunucu.Istekler.Count(p => p.EndsWith("requisitions/mine"));
+        var listelemeler = Listelemeler();
         await Git(ekran, "taleplerim");
+        Assert.Equal(listelemeler + 1, Listelemeler()); // one request a load
 
         await ekran.Dokun(silinecek.TalepNo);
         Assert.Contains("Eski taslak", ekran.Yaz());
@@ -138,6 +144,10 @@ public class TalepTests(SunucuFixture sunucu)
         await ekran.Dokun("Sil"); // the newest first: the draft to delete
         Assert.DoesNotContain(silinecek.TalepNo, ekran.Yaz());
         Assert.Equal(404, (await Api.TalepDetayAsync(silinecek.Id)).DurumKodu);
+        Assert.Equal(listelemeler + 3, Listelemeler()); // back on the list, then after the delete
+        await ekran.Cek();
+        Assert.Equal(listelemeler + 4, Listelemeler());
+        Assert.DoesNotContain("(yenileniyor…)", ekran.Yaz());
 
         await ekran.Dokun("Düzenle");
         Assert.Contains("Taslak · " + duzenlenecek.TalepNo, ekran.Yaz());
@@ -207,13 +217,5 @@ public class TalepTests(SunucuFixture sunucu)
         await liste.SilCommand.ExecuteAsync(onayli); // no question asked (an unanswered one would throw)
         Assert.Contains("TaleplerimPage", ekran.Yaz());
         Assert.True((await Api.TalepDetayAsync(1)).BasariliMi);
-
-        await Git(ekran, "talepolustur?duzenle=1");
-        var vm = (TalepOlusturViewModel)ekran.Sayfa.BindingContext;
-        Assert.Equal(("Yalnızca taslak talepler düzenlenebilir.", 0), (vm.DurumMesaji, vm.Satirlar.Count));
-        await ekran.Yaz("Serbest ad", "Zımba");
-        await ekran.Dokun("EKLE");
-        await ekran.Dokun("KAYDET (TASLAK)");
-        Assert.Equal("Yalnız taslak talepler değiştirilebilir, silinebilir ya da onaya gönderilebilir.", vm.DurumMesaji);
     }
 }

@@ -58,6 +58,7 @@ public partial class GenelPanoViewModel : ObservableObject
         CanTalepler = MobileSession.HasPermission("PURCH.REQUISITIONS.VIEW");
         CanOnaylar = MobileSession.HasPermission("PURCH.REQUISITIONS.VIEW", 'A');
         CanPdks = MobileSession.HasPermission("HR.PDKS.VIEW");
+        OnPropertyChanged(nameof(ThemeIcon));
     }
 
     [RelayCommand]

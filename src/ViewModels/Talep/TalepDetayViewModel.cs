@@ -7,6 +7,7 @@ using Microsoft.Maui.Controls;
 
 namespace CYRIVIA.Mobile.ViewModels.Talep;
 
+[QueryProperty(nameof(TalepId), "id")]
 public partial class TalepDetayViewModel : ObservableObject
 {
     private readonly OperasyonApiServisi _operasyon;

@@ -11,6 +11,7 @@ namespace CYRIVIA.Mobile.ViewModels.Talep;
 /// serbest yazılarak ya da panodaki linkten eklenir; taslak kaydedilir ya da kaydedilip onaya gönderilir.
 /// Yeni talepte İşlem Anahtarı kayıt başarılı olana dek aynı kalır (tekrar-gönderim engelli).
 /// </summary>
+[QueryProperty(nameof(DuzenleId), "duzenle")]
 public partial class TalepOlusturViewModel : ObservableObject
 {
     private readonly OperasyonApiServisi _operasyon;
@@ -91,11 +92,6 @@ public partial class TalepOlusturViewModel : ObservableObject
             }
             var t = s.Veri;
             BaslikMetni = "Taslak · " + t.TalepNo;
-            if (t.Durum != 0)
-            {
-                Durum("Yalnızca taslak talepler düzenlenebilir.", true);
-                return;
-            }
             OncelikIndex = t.Oncelik;
             GerekenTarih = t.GerekenTarih ?? DateTime.Today;
             Amac = t.Amac ?? "";

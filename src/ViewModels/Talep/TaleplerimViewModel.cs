@@ -34,6 +34,7 @@ public partial class TaleplerimViewModel : ObservableObject
     [RelayCommand]
     public async Task YukleAsync()
     {
+        if (Yukleniyor) return;   // yenileme göstergesi açılınca komut yeniden çağrılır
         try
         {
             Yukleniyor = true;
@@ -59,17 +60,6 @@ public partial class TaleplerimViewModel : ObservableObject
             Yukleniyor = false;
             OnPropertyChanged(nameof(ListeBos));
         }
-    }
-
-    /// <summary>Sonraki sayfa: listedeki kadarını atlayıp 50 talep daha ekler.</summary>
-    [RelayCommand]
-    private async Task DahaFazlaAsync()
-    {
-        if (Yukleniyor) return;
-        var sonuc = await _operasyon.TaleplerimAsync(Talepler.Count, 50);
-        if (sonuc.BasariliMi && sonuc.Veri is not null)
-            foreach (var m in sonuc.Veri)
-                Talepler.Add(new TalepSatiri(m));
     }
 
     [RelayCommand]

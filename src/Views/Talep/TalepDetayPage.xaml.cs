@@ -4,8 +4,6 @@ using CYRIVIA.Mobile.ViewModels.Talep;
 
 namespace CYRIVIA.Mobile.Views.Talep;
 
-// Shell sorgu değerlerini sayfaya verir; talep kimliği görünüm modeline iletilir.
-[QueryProperty(nameof(TalepId), "id")]
 public partial class TalepDetayPage : ContentPage
 {
     public TalepDetayPage(TalepDetayViewModel vm)
@@ -13,8 +11,6 @@ public partial class TalepDetayPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
-
-    public int TalepId { set => ((TalepDetayViewModel)BindingContext).TalepId = value; }
 
     private void InitializeComponent()
     {

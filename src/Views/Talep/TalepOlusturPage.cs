@@ -311,7 +311,12 @@ public partial class TalepOlusturPage : ContentPage
 		Content = anaGrid;
 	}
 
-	private object KaynakBul(string anahtar) => Kaynak(anahtar);
+	private object KaynakBul(string anahtar)
+	{
+		if (Resources.TryGetValue(anahtar, out var deger))
+			return deger;
+		return Application.Current.Resources[anahtar];
+	}
 
 	private static BindingBase TemaBaglantisi(Setter setter, object acik, object koyu)
 	{
@@ -320,8 +325,7 @@ public partial class TalepOlusturPage : ContentPage
 		return ((IMarkupExtension<BindingBase>)new AppThemeBindingExtension { Light = acik, Dark = koyu }).ProvideValue(servisler);
 	}
 
-	private object Kaynak(string anahtar) =>
-		Resources.TryGetValue(anahtar, out var deger) ? deger : Application.Current!.Resources[anahtar];
+	private object Kaynak(string anahtar) => KaynakBul(anahtar);
 
 	private DataTemplate UrunSonucuSablonu() => new DataTemplate(() =>
 	{

@@ -2,8 +2,6 @@ using CYRIVIA.Mobile.ViewModels.Talep;
 
 namespace CYRIVIA.Mobile.Views.Talep;
 
-// Shell sorgu değerlerini sayfaya verir; taslak kimliği görünüm modeline iletilir.
-[QueryProperty(nameof(Duzenle), "duzenle")]
 public partial class TalepOlusturPage : ContentPage
 {
     private readonly TalepOlusturViewModel _vm;
@@ -13,8 +11,6 @@ public partial class TalepOlusturPage : ContentPage
         InitializeComponent();
         BindingContext = _vm = vm;
     }
-
-    public int Duzenle { set => _vm.DuzenleId = value; }
 
     protected override async void OnAppearing()
     {

@@ -1,25 +1,15 @@
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using CYRIVIA.Mobile.Services.Api;
 using CYRIVIA.Mobile.ViewModels.Talep;
 
 namespace CYRIVIA.Mobile.Views.Talep;
 
-public partial class TalepSatirPage : ContentPage, IQueryAttributable
+public partial class TalepSatirPage : ContentPage
 {
     public TalepSatirPage(TalepSatirViewModel vm)
     {
         InitializeComponent();
         BindingContext = vm;
-    }
-
-    // Shell sorgu değerlerini sayfaya verir; görünüm modeline iletilir. Birimler önce: satır atanınca seçilen
-    // birim, birim seçicisi listeyi almışken seçilsin (yoksa seçici seçimi boşaltır).
-    void IQueryAttributable.ApplyQueryAttributes(IDictionary<string, object> sorgu)
-    {
-        var vm = (TalepSatirViewModel)BindingContext;
-        vm.Birimler = (ObservableCollection<BirimOzet>)sorgu["Birimler"];
-        vm.Satir = (TaslakSatir)sorgu["Satir"];
     }
 
     private static Binding VmBaglantisi(string yol) =>
@@ -36,7 +26,8 @@ public partial class TalepSatirPage : ContentPage, IQueryAttributable
         altMetin.SetBinding(Label.TextProperty, "Satir.AltMetin");
 
         var miktar = new Entry { Placeholder = "Miktar", Keyboard = Keyboard.Numeric };
-        miktar.SetBinding(Entry.TextProperty, "Satir.Miktar", BindingMode.TwoWay);
+        // Miktar telefonun kültürüyle gösterilir ve okunur (12,5).
+        miktar.SetBinding(Entry.TextProperty, "Satir.Miktar", BindingMode.TwoWay, stringFormat: "{0}");
 
         var birim = new Picker
         {

@@ -2,7 +2,7 @@ using CYRIVIA.Mobile.ViewModels.Talep;
 
 namespace CYRIVIA.Mobile.Views.Talep;
 
-/// <summary>Taleplerim: liste (çekince yenilenir, sona gelince devamı yüklenir), detay, taslağı düzenle / sil.</summary>
+/// <summary>Taleplerim: liste (çekince yenilenir), detay, taslağı düzenle / sil.</summary>
 public partial class TaleplerimPage : ContentPage
 {
     private readonly TaleplerimViewModel _vm;
@@ -35,9 +35,8 @@ public partial class TaleplerimPage : ContentPage
         var bos = new Label { Text = "Henüz talebiniz yok.", Margin = new Thickness(12, 0) };
         bos.SetBinding(VisualElement.IsVisibleProperty, nameof(TaleplerimViewModel.ListeBos));
 
-        var liste = new CollectionView { RemainingItemsThreshold = 5 };
+        var liste = new CollectionView();
         liste.SetBinding(ItemsView.ItemsSourceProperty, nameof(TaleplerimViewModel.Talepler));
-        liste.SetBinding(ItemsView.RemainingItemsThresholdReachedCommandProperty, nameof(TaleplerimViewModel.DahaFazlaCommand));
         liste.ItemTemplate = new DataTemplate(() =>
         {
             var no = new Label { FontAttributes = FontAttributes.Bold };
@@ -85,7 +84,8 @@ public partial class TaleplerimPage : ContentPage
         });
 
         var yenile = new RefreshView { Content = liste };
-        yenile.SetBinding(RefreshView.IsRefreshingProperty, nameof(TaleplerimViewModel.Yukleniyor));
+        // Tek yönlü: yükleme göstergeyi açar; gösterge açılınca çalışan komut, süren yüklemeyi tekrarlamaz.
+        yenile.SetBinding(RefreshView.IsRefreshingProperty, nameof(TaleplerimViewModel.Yukleniyor), BindingMode.OneWay);
         yenile.SetBinding(RefreshView.CommandProperty, nameof(TaleplerimViewModel.YukleCommand));
 
         var kok = new Grid { RowDefinitions = { new(GridLength.Auto), new(GridLength.Auto), new(GridLength.Auto), new(GridLength.Star) } };
