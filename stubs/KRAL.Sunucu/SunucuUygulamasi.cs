@@ -10,6 +10,8 @@ public static class SunucuUygulamasi
     const string PR = "PURCH.REQUISITIONS.VIEW", SR = "SRV.REQUESTS.VIEW", PD = "HR.PDKS.VIEW";
     static readonly string[] AcikYollar = ["/api/v1/auth/login", "/api/v1/auth/refresh", "/api/v1/auth/logout"];
 
+    static readonly HttpClient Sayfa = new() { Timeout = TimeSpan.FromSeconds(3) };
+
     static IResult Hata(int kod, string mesaj) => Results.Json(new { error = mesaj }, statusCode: kod);
     static IResult Yasak() => Hata(403, "Bu işlem için yetkiniz yok.");
     static Kullanici K(HttpContext c) => (Kullanici)c.Items["k"]!;
@@ -71,8 +73,8 @@ public static class SunucuUygulamasi
         // ---- auth ----
         object Ben(Kullanici k) => new
         {
-            userId = k.Id, username = k.Ad, fullName = k.AdSoyad, isAdmin = false, roles = new[] { k.Rol }, roleDisplay = k.Rol,
-            serverTimeUtc = DateTime.UtcNow, permissions = k.Izinler, salesMobileEnabled = false, employeeId = k.Id,
+            userId = k.Id, username = k.Ad, fullName = k.AdSoyad, isAdmin = k.Yonetici, roles = new[] { k.Rol }, roleDisplay = k.Rol,
+            serverTimeUtc = DateTime.UtcNow, permissions = k.Izinler, salesMobileEnabled = k.SatisMobil, employeeId = k.Id,
             mustChangePassword = k.SifreDegismeli,
         };
         object Token(Kullanici k)
@@ -231,15 +233,23 @@ public static class SunucuUygulamasi
                 fiyatGecmisi = alislar.Take(10), anlasmalar, oncekiTalepler = talepler,
             });
         });
-        // The title comes from the link itself (its last path segment, dashes to spaces); nothing is fetched.
-        api.MapPost("/purchase/link-preview", (HttpContext c, LinkGovde g) =>
+        // The page the link names is read (3 s at most): title from og:title or <title>, image from og:image, price from a
+        // price meta tag; else the title comes from the link itself (its last path segment, dashes to spaces) with no image or price.
+        api.MapPost("/purchase/link-preview", async (HttpContext c, LinkGovde g) =>
         {
             if (!K(c).Izinli(PR, 'C')) return Yasak();
             if (!Uri.TryCreate(g.Url?.Trim(), UriKind.Absolute, out var u) || u.Scheme is not ("http" or "https"))
                 return Hata(400, "Geçerli bir bağlantı değil.");
             var parca = u.Segments.Select(x => Uri.UnescapeDataString(x.Trim('/'))).LastOrDefault(x => x != "");
             var baslik = parca == null ? u.Host : Regex.Replace(parca, @"\.(html?|php|aspx?)$", "").Replace('-', ' ').Replace('_', ' ').Trim();
-            return Results.Json(new { url = u.ToString(), baslik, gorselUrl = (string?)null, fiyat = (decimal?)null });
+            var sayfa = "";
+            try { sayfa = await Sayfa.GetStringAsync(u); } catch { }
+            string? Oku(string desen) => Regex.Match(sayfa, desen, RegexOptions.IgnoreCase | RegexOptions.Singleline) is { Success: true } m
+                && System.Net.WebUtility.HtmlDecode(m.Groups[1].Value).Trim() is { Length: > 0 } x ? x : null;
+            string? Meta(string ad) => Oku($@"<[^>]+(?:property|name|itemprop)=[""'](?:{ad})[""'][^>]*content=[""']([^""']*)");
+            var fiyat = decimal.TryParse(Meta("(?:product|og):price:amount|price"), System.Globalization.NumberStyles.Number,
+                System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : (decimal?)null;
+            return Results.Json(new { url = u.ToString(), baslik = Meta("og:title") ?? Oku("<title[^>]*>(.*?)</title>") ?? baslik, gorselUrl = Meta("og:image"), fiyat });
         });
         api.MapGet("/purchase/requisitions/pending", (HttpContext c) => !K(c).Izinli(PR, 'A') ? Yasak()
             : Results.Json(v.Talepler.Where(t => t.Durum == 1).OrderByDescending(t => t.Oncelik).ThenBy(t => t.Tarih).Select(t =>
@@ -313,10 +323,9 @@ public static class SunucuUygulamasi
         api.MapPost("/support/requests/{id:int}/resolve", (HttpContext c, int id, CozumGovde? g) =>
         {
             if (DestekBul(c, id, true, out var d) is { } h) return h;
-            if (string.IsNullOrWhiteSpace(g?.ResolutionNote)) return Hata(400, "Çözüm notu gerekli.");
             if (d.AtananId != K(c).Id) return Hata(403, "Bu talep size atanmamış.");
             if (d.Durum is not (1 or 2)) return Hata(409, "Talep çözülebilir durumda değil.");
-            (d.Durum, d.CozumNotu) = (3, g.ResolutionNote.Trim());
+            (d.Durum, d.CozumNotu) = (3, g?.ResolutionNote?.Trim()); // the note is optional in the app
             return Results.Json(DestekM(d));
         });
         api.MapPost("/support/requests/{id:int}/close", (HttpContext c, int id) =>
@@ -358,7 +367,7 @@ public static class SunucuUygulamasi
             if (v.Vuruslar.LastOrDefault(x => x.KullaniciId == k.Id && x.Cikis == null) is not { } x)
                 return Hata(409, "Giriş vuruşu yok — önce giriş yapın.");
             x.Cikis = DateTime.Now;
-            return Results.Json(new { mesaj = $"Çıkış kaydedildi: {x.Cikis:HH:mm} · {Saat(x):0.##} saat" });
+            return Results.Json(new { mesaj = $"Çıkış kaydedildi: {x.Cikis:HH:mm} · {Saat(x).ToString("0.##", Veri.Tr)} saat" });
         });
         api.MapGet("/hr/attendance/summary", (HttpContext c, int? yil, int? ay) =>
         {

@@ -7,8 +7,8 @@ public sealed record Izin(string Code, bool C, bool R, bool U, bool D, bool A, b
 public sealed class Kullanici
 {
     public int Id; public string Ad = "", Parola = "", AdSoyad = "", Rol = "", Departman = "";
-    public bool SifreDegismeli; public List<Izin> Izinler = new();
-    public bool Izinli(string kod, char e) => Izinler.Any(i => i.Code == kod && e switch
+    public bool SifreDegismeli, Yonetici, SatisMobil; public List<Izin> Izinler = new();
+    public bool Izinli(string kod, char e) => Yonetici || Izinler.Any(i => i.Code == kod && e switch
         { 'C' => i.C, 'R' => i.R, 'U' => i.U, 'D' => i.D, 'A' => i.A, 'E' => i.E, _ => false });
 }
 
@@ -98,6 +98,7 @@ public sealed class Veri
         new() { Id = 3, Ad = "mehmet", Parola = "mehmet123", AdSoyad = "Mehmet Kaya", Rol = "Destek Ekibi", Departman = "Bilgi İşlem",
             Izinler = { new("SRV.REQUESTS.VIEW", true, true, true, false, false, false) } },
         new() { Id = 4, Ad = "yeni", Parola = "123456", AdSoyad = "Yeni Personel", Rol = "Personel", Departman = "İnsan Kaynakları", SifreDegismeli = true },
+        new() { Id = 5, Ad = "admin", Parola = "admin123", AdSoyad = "Sistem Yöneticisi", Rol = "Yönetici", Departman = "Bilgi İşlem", Yonetici = true, SatisMobil = true },
     };
     public readonly List<Birim> Birimler = new()
     {

@@ -183,6 +183,8 @@ public class GenelTests(SunucuFixture sunucu)
         Assert.Contains("Mehmet Kaya\nDestek Ekibi\n", mehmet);
         Assert.DoesNotContain("<Talepler>", mehmet);
         Assert.DoesNotContain("<PDKS>", mehmet);
+        await Cikis(ekran);
+        Assert.Matches("Sistem Yöneticisi\nYönetici\n[\\s\\S]*<Talepler>[\\s\\S]*<Onaylar>[\\s\\S]*<PDKS>", (await Giris(ekran, "admin", "admin123")).Yaz());
     }
 
     [Fact]

@@ -58,6 +58,8 @@ public class OnayPdksDestekTests(SunucuFixture sunucu)
         await Dokun(ekran, baslik, "Çözüldü", "Kağıt değişti");
         Assert.Equal("Talep çözüldü olarak işaretlendi — sahibine bildirildi.", SonToast);
         Assert.DoesNotContain(baslik, ekran.Yaz());
+        await Dokun(ekran, "Monitör titriyor", "Çözüldü", ""); // not isteğe bağlı
+        Assert.Equal("Talep çözüldü olarak işaretlendi — sahibine bildirildi.", SonToast);
 
         ekran = await Giris("ali", "ali123");
         await ekran.Dokun("Destek");

@@ -3,6 +3,8 @@ using System.Text.RegularExpressions;
 using CYRIVIA.Mobile.Services.Api;
 using CYRIVIA.Mobile.ViewModels.Talep;
 using KRAL.Telefon;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 
 namespace KRAL.Tests;
 
@@ -71,9 +73,15 @@ public class TalepTests(SunucuFixture sunucu)
         await ekran.Yaz("Serbest ad", "10mm somun");
         await ekran.Sec("Birim", "KG · Kilogram");
         await ekran.Dokun("EKLE");
-        await Essentials.Pano.SetTextAsync("https://magaza.example/urun/ergonomik-mouse-pad");
+        await using var magaza = WebApplication.Create(["--urls", "http://127.0.0.1:0"]);
+        magaza.MapGet("/urun", () => Results.Content("<title>Mağaza</title><meta property=\"og:title\" content=\"Mouse Pad &amp; Bilek\">"
+            + "<meta property=\"og:image\" content=\"http://127.0.0.1/mp.jpg\"><meta property=\"product:price:amount\" content=\"249.90\">", "text/html"));
+        await magaza.StartAsync();
+        var link = magaza.Urls.First() + "/urun";
+        await Essentials.Pano.SetTextAsync(link);
         await ekran.Dokun("LİNKTEN EKLE");
         await ekran.Dokun("✕"); // ilk satır (toner) çıkar
+        Assert.Matches($"Mouse Pad & Bilek\\s+.* · ~{249.90m:N2} ₺ · 🔗", ekran.Yaz());
         await ekran.Sec("Öncelik", "Yüksek");
         await ekran.Yaz("Amaç", "Depo ihtiyacı");
         var vm = (TalepOlusturViewModel)ekran.Sayfa.BindingContext;
@@ -84,10 +92,10 @@ public class TalepTests(SunucuFixture sunucu)
         var ozet = (await Api.TaleplerimAsync(0, 1)).Veri![0];
         var t = (await Api.TalepDetayAsync(ozet.Id)).Veri!;
         Assert.Equal((0, 2, "Depo ihtiyacı"), (t.Durum, t.Oncelik, t.Amac));
-        Assert.Equal(new[] { "Koli Bandı 45 mm", "10mm somun", "ergonomik mouse pad" }, t.Satirlar.Select(s => s.Ad));
+        Assert.Equal(new[] { "Koli Bandı 45 mm", "10mm somun", "Mouse Pad & Bilek" }, t.Satirlar.Select(s => s.Ad));
         Assert.Equal(new int?[] { 5, null, null }, t.Satirlar.Select(s => s.ProductId));
         Assert.Equal("KG", t.Satirlar[1].BirimKodu);
-        Assert.Equal("https://magaza.example/urun/ergonomik-mouse-pad", t.Satirlar[2].ProductUrl);
+        Assert.Equal((link, "http://127.0.0.1/mp.jpg"), (t.Satirlar[2].ProductUrl, t.Satirlar[2].GorselUrl));
     }
 
     [Fact]
