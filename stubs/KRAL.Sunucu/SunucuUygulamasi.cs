@@ -221,11 +221,11 @@ public static class SunucuUygulamasi
             Urun U(int id) => v.Urunler.First(u => u.Id == id);
             string Firma(int id) => v.Tedarikciler.First(x => x.Id == id).Ad;
             var alislar = v.Alislar.Where(a => Eslesir(a.UrunId, U(a.UrunId).Ad)).OrderByDescending(a => a.Tarih)
-                .Select(a => new Gecmis(a.Tarih, $"{Firma(a.TedarikciId)} · {a.Miktar:0.##} {v.Birimler.First(x => x.Id == U(a.UrunId).TemelBirimId).Kod}", a.BirimFiyat)).ToList();
+                .Select(a => new Gecmis(a.Tarih, string.Create(Veri.Tr, $"{Firma(a.TedarikciId)} · {a.Miktar:0.##} {v.Birimler.First(x => x.Id == U(a.UrunId).TemelBirimId).Kod}"), a.BirimFiyat)).ToList();
             var anlasmalar = v.Anlasmalar.Where(a => Eslesir(a.UrunId, U(a.UrunId).Ad))
                 .Select(a => new Gecmis(a.Bitis, $"{Firma(a.TedarikciId)} · {a.Bitis:dd.MM.yyyy} tarihine kadar", a.BirimFiyat)).ToList();
             var talepler = v.Talepler.SelectMany(t => t.Satirlar.Where(s => Eslesir(s.ProductId, s.Ad))
-                    .Select(s => new Gecmis(t.Tarih, $"{t.No} · {Veri.TalepDurumu(t.Durum)} · {s.Miktar:0.##} {s.BirimKodu}", s.TahminiBirimFiyat)))
+                    .Select(s => new Gecmis(t.Tarih, string.Create(Veri.Tr, $"{t.No} · {Veri.TalepDurumu(t.Durum)} · {s.Miktar:0.##} {s.BirimKodu}"), s.TahminiBirimFiyat)))
                 .OrderByDescending(x => x.Tarih).Take(10).ToList();
             return Results.Json(new
             {
