@@ -10,6 +10,7 @@ namespace CYRIVIA.Mobile.ViewModels.Talep;
 /// Talep satır kalemi. Satır ekranı (kodu / birim) ve tedarikçi seçim popup'ı aynı <see cref="Satir"/>
 /// nesnesini düzenler; popup kapanınca QueryProperty ile satır geri döner.
 /// </summary>
+// Birimler önce: satır atanınca seçilen birim, listesini almış birim seçicisinde kalır.
 [QueryProperty(nameof(Birimler), "Birimler")]
 [QueryProperty(nameof(Satir), "Satir")]
 public partial class TalepSatirViewModel : ObservableObject
