@@ -93,6 +93,8 @@ public class GenelTests(SunucuFixture sunucu)
         var ekran = await Ac(depo);
         Assert.IsType<GenelPanoPage>(ekran.Sayfa);
         Assert.Contains("Ali Yılmaz", ekran.Yaz());
+        // restored, but ali has no field sales access
+        Assert.Equal(ApiOturumDurumu.YetkiYok, KRAL.Telefon.Telefon.Uygulama!.Services.GetRequiredService<ApiOturumu>().Durum);
 
         await Cikis(ekran);
         Assert.IsType<GenelLoginPage>((await Ac(depo)).Sayfa);
@@ -181,6 +183,7 @@ public class GenelTests(SunucuFixture sunucu)
         Assert.DoesNotContain("<PDKS>", mehmet);
         await Cikis(ekran);
         Assert.Matches("Sistem Yöneticisi\nYönetici\n[\\s\\S]*<Talepler>[\\s\\S]*<Onaylar>[\\s\\S]*<PDKS>", (await Giris(ekran, "admin", "admin123")).Yaz());
+        Assert.Equal(ApiOturumDurumu.Acik, KRAL.Telefon.Telefon.Uygulama!.Services.GetRequiredService<ApiOturumu>().Durum);
     }
 
     [Fact]

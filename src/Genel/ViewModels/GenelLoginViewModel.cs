@@ -75,9 +75,9 @@ public partial class GenelLoginViewModel : ObservableObject
             _apiOturumu.GeriYuklemeyiBaslat();
             var sonuc = await _apiOturumu.HazirAsync();
 
-            // The session must be open and must carry the user record; if either is missing, the
-            // user stays on the login page.
-            if (sonuc != ApiOturumDurumu.Acik || _api.Ben == null)
+            // The session must be open (field sales access is not needed here) and must carry the
+            // user record; if either is missing, the user stays on the login page.
+            if (sonuc is not (ApiOturumDurumu.Acik or ApiOturumDurumu.YetkiYok) || _api.Ben == null)
             {
                 // Oturum doğrulanamadı — login sayfasında kal
                 ProgressMessage = null;

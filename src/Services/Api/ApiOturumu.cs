@@ -155,7 +155,7 @@ public sealed class ApiOturumu
 
     private void YetkiyeGoreAyarla()
     {
-        Ayarla(ApiOturumDurumu.Acik, null);
+        Ayarla(SatisErisimiVar ? ApiOturumDurumu.Acik : ApiOturumDurumu.YetkiYok, null);
     }
 
     public bool SatisErisimiVar

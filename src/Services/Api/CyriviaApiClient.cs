@@ -223,12 +223,15 @@ namespace CYRIVIA.Mobile.Services.Api
         {
             try
             {
+                for (var deneme = 0; ; deneme++)
                 using (var istek = new HttpRequestMessage(HttpMethod.Get, Url(yol)))
                 {
                     if (!string.IsNullOrEmpty(_erisimTokeni))
                         istek.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _erisimTokeni);
                     using (var yanit = await _http.SendAsync(istek, ct))
                     {
+                        // After a 401, one retry once the token is refreshed, as in GonderAsync.
+                        if (yanit.StatusCode == HttpStatusCode.Unauthorized && deneme == 0 && await TokeniYenileAsync(ct)) continue;
                         if (!yanit.IsSuccessStatusCode) { SonHata = await HataMetniAsync(yanit); return null; }
                         return await yanit.Content.ReadAsByteArrayAsync(ct);
                     }
@@ -255,7 +258,7 @@ namespace CYRIVIA.Mobile.Services.Api
                 // becomes "1.5" whatever the device language. Values that format to an empty
                 // string are skipped like null ones.
                 if (deger is bool b) s = b ? "true" : "false";
-                else if (deger is DateTime dt) s = dt.ToString("yyyy-MM-dd'T'HH:mm:ss");
+                else if (deger is DateTime dt) s = dt.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
                 else if (deger is System.IFormattable f) s = f.ToString(null, CultureInfo.InvariantCulture);
                 else s = deger.ToString();
                 if (!string.IsNullOrEmpty(s))
@@ -305,7 +308,7 @@ namespace CYRIVIA.Mobile.Services.Api
                             return ApiSonuc<T>.Basarisiz(SonHata, 401);
                         }
 
-                        if (!yanit.IsSuccessStatusCode)
+                        if (!yanit.IsSuccessStatusCode && yanit.StatusCode != HttpStatusCode.NotModified)
                         {
                             SonHata = await HataMetniAsync(yanit);
                             return ApiSonuc<T>.Basarisiz(SonHata, (int)yanit.StatusCode);

@@ -103,7 +103,7 @@ public partial class TalepDetayViewModel : ObservableObject
             var g = new TeklifPuanlaGovde
             {
                 Yildiz = yildiz,
-                Not = string.IsNullOrWhiteSpace(not) ? teklif.YildizNotu : not,
+                Not = string.IsNullOrWhiteSpace(not) ? null : not,
             };
             var sonuc = await _operasyon.TeklifPuanlaAsync(teklif.Id, g);
             if (sonuc.BasariliMi)

@@ -58,7 +58,11 @@ public partial class DestekHavuzViewModel : ObservableObject
             }
             UstlendiklerimVar = Ustlendiklerim.Count > 0;
 
-            if (Bekleyenler.Count == 0 && Ustlendiklerim.Count == 0)
+            if (!havuz.BasariliMi || !bende.BasariliMi)
+            {
+                DurumMetni = havuz.Hata ?? bende.Hata;
+            }
+            else if (Bekleyenler.Count == 0 && Ustlendiklerim.Count == 0)
             {
                 DurumMetni = "Bekleyen destek talebi yok — her şey yolunda 👍";
             }
