@@ -12,9 +12,10 @@
 //   await ekran.Cek();                       // pull the page's list down (RefreshView)
 //   ekran.Sayfa                              // the page shown (Appearing sent the first time it shows)
 // Each action waits until the app settles: the command's task, then the screen unchanged for 300 ms with no busy
-// indicator (at most 10 s, dialogs waiting for an answer not counted). Dialogs (DisplayAlert/ActionSheet/Prompt)
-// go to the IKullanici: SiraliKullanici answers from a queue (an alert: "evet" or the button's text; an action
-// sheet: the item's number or text; a prompt: the text) and keeps what was shown in Gosterilenler.
+// indicator and no request to the server under way (at most 10 s, dialogs waiting for an answer not counted).
+// Dialogs (DisplayAlert/ActionSheet/Prompt) go to the IKullanici: SiraliKullanici answers from a queue (an alert:
+// "evet" or the button's text; an action sheet: the item's number or text; a prompt: the text) and keeps what was
+// shown in Gosterilenler.
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Input;
@@ -34,6 +35,15 @@ public sealed class Ekran : IKullanici
     private bool _mesgul;
     private int _bekleyenDiyalog;
     private Page? _sonSayfa;
+    private static int _istekler; // the app's HTTP requests under way
+
+    static Ekran() => System.Diagnostics.ActivitySource.AddActivityListener(new System.Diagnostics.ActivityListener
+    {
+        ShouldListenTo = kaynak => kaynak.Name == "System.Net.Http",
+        Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> _) => System.Diagnostics.ActivitySamplingResult.AllData,
+        ActivityStarted = _ => Interlocked.Increment(ref _istekler),
+        ActivityStopped = _ => Interlocked.Decrement(ref _istekler),
+    });
 
     public Ekran(IKullanici kullanici) => _kullanici = kullanici;
 
@@ -298,7 +308,7 @@ public sealed class Ekran : IKullanici
             string? metin;
             try { metin = Yaz(); } catch (InvalidOperationException) { metin = null; }
             if (metin != onceki) (onceki, sabit) = (metin, DateTime.UtcNow);
-            else if (!_mesgul && _bekleyenDiyalog == 0 && DateTime.UtcNow - sabit > TimeSpan.FromMilliseconds(300)) break;
+            else if (!_mesgul && _bekleyenDiyalog == 0 && _istekler == 0 && DateTime.UtcNow - sabit > TimeSpan.FromMilliseconds(300)) break;
             await Task.Delay(50);
         }
         if (gorev is { IsFaulted: true }) await gorev;
