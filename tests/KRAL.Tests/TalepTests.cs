@@ -112,7 +112,8 @@ public class TalepTests(SunucuFixture sunucu)
         var vm = (TalepSatirViewModel)ekran.Sayfa.BindingContext;
         Assert.Same(satir, vm.Satir);
         Assert.Equal("PAKET", vm.SeciliBirim?.Kod);
-        Assert.Contains("Bilişim Market · 30 PAKET", ekran.Yaz()); // geçmiş kartı
+        await Gorunene(ekran, "Bilişim Market · 30 PAKET"); // geçmiş kartı, 300 ms sonra yüklenir
+        Assert.Contains("Bilişim Market · 30 PAKET", ekran.Yaz());
         await ekran.Yaz("Miktar", "12,5");
         await ekran.Sec("Birim", "KOLI · Koli");
         await ekran.Yaz("Tedarikçi ara", "ofis");
