@@ -9,7 +9,7 @@ namespace CYRIVIA.Mobile.Views.Talep;
 
 public partial class TalepDetayPage : ContentPage
 {
-	private sealed partial class cd
+	private sealed partial class TeklifSablonu
 	{
 		private static readonly Color SeciliRenk = Color.FromArgb("#2E7D32");
 

@@ -280,5 +280,5 @@ public partial class TalepDetayPage : ContentPage
         return kart;
     }
 
-    private object TeklifSablonuOlustur() => new cd().LoadDataTemplate();
+    private object TeklifSablonuOlustur() => new TeklifSablonu().LoadDataTemplate();
 }

@@ -325,8 +325,6 @@ public partial class TalepOlusturPage : ContentPage
 		return ((IMarkupExtension<BindingBase>)new AppThemeBindingExtension { Light = acik, Dark = koyu }).ProvideValue(servisler);
 	}
 
-	private object Kaynak(string anahtar) => KaynakBul(anahtar);
-
 	private DataTemplate UrunSonucuSablonu() => new DataTemplate(() =>
 	{
 		var satir = new Grid
@@ -349,17 +347,17 @@ public partial class TalepOlusturPage : ContentPage
 
 		var adEtiketi = new Label
 		{
-			FontSize = (double)Kaynak("FontSmall"),
+			FontSize = (double)KaynakBul("FontSmall"),
 			LineBreakMode = LineBreakMode.TailTruncation
 		};
 		adEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(BarkodCozumu.Ad)));
-		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextPrimary"), (Color)Kaynak("TextPrimaryDark"));
+		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)KaynakBul("TextPrimary"), (Color)KaynakBul("TextPrimaryDark"));
 
 		var kodEtiketi = new Label
 		{
-			FontSize = (double)Kaynak("FontMicro")
+			FontSize = (double)KaynakBul("FontMicro")
 		};
-		kodEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextHint"), (Color)Kaynak("TextHintDark"));
+		kodEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)KaynakBul("TextHint"), (Color)KaynakBul("TextHintDark"));
 		kodEtiketi.SetBinding(Label.TextProperty, new MultiBinding
 		{
 			StringFormat = "{0} · {1}",
@@ -384,7 +382,7 @@ public partial class TalepOlusturPage : ContentPage
 			Text = "＋",
 			FontSize = 22,
 			VerticalOptions = LayoutOptions.Center,
-			TextColor = (Color)Kaynak("Success")
+			TextColor = (Color)KaynakBul("Success")
 		};
 		Grid.SetColumn(ekleEtiketi, 1);
 		satir.Children.Add(ekleEtiketi);
@@ -417,13 +415,13 @@ public partial class TalepOlusturPage : ContentPage
 		var adEtiketi = new Label
 		{
 			FontAttributes = FontAttributes.Bold,
-			FontSize = (double)Kaynak("FontSmall"),
+			FontSize = (double)KaynakBul("FontSmall"),
 			LineBreakMode = LineBreakMode.TailTruncation
 		};
 		adEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(TaslakSatir.Ad)));
-		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)Kaynak("TextPrimary"), (Color)Kaynak("TextPrimaryDark"));
+		adEtiketi.SetAppThemeColor(Label.TextColorProperty, (Color)KaynakBul("TextPrimary"), (Color)KaynakBul("TextPrimaryDark"));
 		bilgiler.Children.Add(adEtiketi);
-		var altEtiketi = new Label { StyleClass = new List<string> { "MetaLabel" }, FontSize = (double)Kaynak("FontMicro") };
+		var altEtiketi = new Label { StyleClass = new List<string> { "MetaLabel" }, FontSize = (double)KaynakBul("FontMicro") };
 		altEtiketi.SetBinding(Label.TextProperty, new Binding(nameof(TaslakSatir.AltMetin)));
 		bilgiler.Children.Add(altEtiketi);
 		var miktarEtiketi = new Label { StyleClass = new List<string> { "MetaLabel" } };
@@ -444,7 +442,7 @@ public partial class TalepOlusturPage : ContentPage
 			Text = "✕",
 			FontSize = 20,
 			VerticalOptions = LayoutOptions.Center,
-			TextColor = (Color)Kaynak("Error")
+			TextColor = (Color)KaynakBul("Error")
 		};
 		var silDokunma = new TapGestureRecognizer();
 		silDokunma.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(TalepOlusturViewModel.SatirSilCommand), source: vmKaynagi));
