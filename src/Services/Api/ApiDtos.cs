@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace CYRIVIA.Mobile.Services.Api;
 
 /// <summary>
-/// Servisten okunmuş sonuç. Degismedi_ → true ise Veri boş kalır.
+/// Servisten okunmuş sonuç. DegismediMi → true ise Veri boş kalır.
 /// </summary>
 public class ApiSonuc<T>
 {
@@ -12,7 +12,7 @@ public class ApiSonuc<T>
     public string? Hata            { get; init; }
     public int     DurumKodu       { get; init; }
     public bool    TekrarOynatildi { get; init; }
-    public bool    Degismedi_      { get; init; }
+    public bool    DegismediMi     { get; init; }
 
     public static ApiSonuc<T> Basarili(T veri, bool tekrar = false) =>
         new() { BasariliMi = true, Veri = veri, TekrarOynatildi = tekrar, DurumKodu = 200 };
@@ -21,7 +21,7 @@ public class ApiSonuc<T>
         new() { BasariliMi = false, Hata = hata, DurumKodu = kod };
 
     public static ApiSonuc<T> Degismedi() =>
-        new() { BasariliMi = true, Degismedi_ = true, DurumKodu = 304 };
+        new() { BasariliMi = true, DegismediMi = true, DurumKodu = 304 };
 }
 
 public class ApiHatasi

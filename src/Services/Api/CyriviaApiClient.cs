@@ -77,8 +77,8 @@ namespace CYRIVIA.Mobile.Services.Api
             {
                 // The version text is cut to at most 30 characters. For example, "1.2.3 (45)" is
                 // 10 characters and is sent unchanged.
-                var sahne = AppInfo.Current.VersionString + " (" + AppInfo.Current.BuildString + ")";
-                if (sahne.Length > 30) sahne = sahne.Substring(0, 30);
+                var surum = AppInfo.Current.VersionString + " (" + AppInfo.Current.BuildString + ")";
+                if (surum.Length > 30) surum = surum.Substring(0, 30);
                 var yanit = await _http.PostAsJsonAsync(Url("api/v1/auth/login"),
                     new
                     {
@@ -88,7 +88,7 @@ namespace CYRIVIA.Mobile.Services.Api
                         cihazIsletim = $"{DeviceInfo.Current.Platform} {DeviceInfo.Current.VersionString}",
                         cihazAdi = DeviceInfo.Current.Name,
                         istemciAnahtari = DeviceIdentity.GetClientKey(),
-                        uygulamaSurumu = sahne
+                        uygulamaSurumu = surum
                     }, ct);
                 // Login goes straight to HttpClient, not through GonderAsync. It sends no Bearer
                 // header and never tries a refresh.
@@ -249,7 +249,7 @@ namespace CYRIVIA.Mobile.Services.Api
         /// </summary>
         public static string SorguEkle(string yol, params (string anahtar, object deger)[] parametreler)
         {
-            var dualar = new List<string>();
+            var parcalar = new List<string>();
             foreach (var (anahtar, deger) in parametreler)
             {
                 if (deger == null) continue;
@@ -262,9 +262,9 @@ namespace CYRIVIA.Mobile.Services.Api
                 else if (deger is System.IFormattable f) s = f.ToString(null, CultureInfo.InvariantCulture);
                 else s = deger.ToString();
                 if (!string.IsNullOrEmpty(s))
-                    dualar.Add(Uri.EscapeDataString(anahtar) + "=" + Uri.EscapeDataString(s));
+                    parcalar.Add(Uri.EscapeDataString(anahtar) + "=" + Uri.EscapeDataString(s));
             }
-            return dualar.Count == 0 ? yol : yol + "?" + string.Join("&", dualar);
+            return parcalar.Count == 0 ? yol : yol + "?" + string.Join("&", parcalar);
         }
 
         /// <summary>Her yazma için benzersiz idempotency anahtarı üret.</summary>

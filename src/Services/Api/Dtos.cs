@@ -114,7 +114,7 @@ public class OkutmaKaydi
     public string? LokasyonKodu { get; set; }
 }
 
-public class OkutmaGunlugo
+public class OkutmaGunlugu
 {
     public int ToplamOkutma { get; set; }
     public decimal NetToplam { get; set; }

@@ -227,9 +227,9 @@ public class OperasyonApiServisi(CyriviaApiClient api)
     /// Paging here is page-based, starting from page 1, unlike the skip/take lists. With sayfa = 3
     /// and sayfaBoyu = 50, the request covers items 101–150.
     /// </summary>
-    public Task<ApiSonuc<SayfaliSonuc2<Bildirim>>> BildirimlerAsync(bool yalnizOkunmamis = false,
+    public Task<ApiSonuc<SayfaliSonuc<Bildirim>>> BildirimlerAsync(bool yalnizOkunmamis = false,
         int sayfa = 1, int sayfaBoyu = 50, CancellationToken ct = default)
-        => Api.GetAsync<SayfaliSonuc2<Bildirim>>(
+        => Api.GetAsync<SayfaliSonuc<Bildirim>>(
             CyriviaApiClient.SorguEkle("api/v1/notifications", ("yalnizOkunmamis", yalnizOkunmamis),
                 ("page", sayfa), ("pageSize", sayfaBoyu)), ct);
 
@@ -306,8 +306,8 @@ public class OperasyonApiServisi(CyriviaApiClient api)
             CyriviaApiClient.SorguEkle($"{Kok}/stock-counts/{sayimId}/lines/lookup",
                 ("productId", urunId), ("lot", lot), ("locationId", lokasyonId)), ct);
 
-    public Task<ApiSonuc<OkutmaGunlugo>> OkutmaGunluguAsync(int sayimId, CancellationToken ct = default)
-        => Api.GetAsync<OkutmaGunlugo>($"{Kok}/stock-counts/{sayimId}/entries", ct);
+    public Task<ApiSonuc<OkutmaGunlugu>> OkutmaGunluguAsync(int sayimId, CancellationToken ct = default)
+        => Api.GetAsync<OkutmaGunlugu>($"{Kok}/stock-counts/{sayimId}/entries", ct);
 
     /// <summary>Verilen ürünler için ambalaj seçenekleri.</summary>
     public Task<ApiSonuc<List<AmbalajSecenegi>>> AmbalajSecenekleriAsync(

@@ -240,7 +240,7 @@ public class PdksGunSatiriM
 
 // ── Bu uygulamanın ekranlarının çağırmadığı ortak servis uçları ──
 public class PanoOzeti { }
-public class SayfaliSonuc2<T> { }
+public class SayfaliSonuc<T> { }
 public class Bildirim { }
 public class CagriYoklama { }
 public class CagriUstlenYanit { }
