@@ -76,11 +76,11 @@ public partial class GenelPanoViewModel : ObservableObject
     }
 
     [RelayCommand] private Task NavigateToTaleplerAsync() => GitAsync("taleppanel", "Talepler");
-    [RelayCommand] private Task NavigateToDestekAsync() => GitAsync("destekpanel", "Destek");   // dev faz 2
-    [RelayCommand] private Task NavigateToOnaylarAsync() => GitAsync("onaymerkezi", "Onay Merkezi"); // dev faz 3
-    [RelayCommand] private Task NavigateToPdksAsync() => GitAsync("pdks", "PDKS");             // dev faz 4
+    [RelayCommand] private Task NavigateToDestekAsync() => GitAsync("destekpanel", "Destek");
+    [RelayCommand] private Task NavigateToOnaylarAsync() => GitAsync("onaymerkezi", "Onay Merkezi");
+    [RelayCommand] private Task NavigateToPdksAsync() => GitAsync("pdks", "PDKS");
     [RelayCommand] private Task NavigateToBordroAsync() => GitAsync("yakinda?baslik=" + Uri.EscapeDataString("Bordro"), "Bordro");
-    [RelayCommand] private Task NavigateToAyarlarAsync() => GitAsync("ayarlar", "Ayarlar"); // dev faz 7
+    [RelayCommand] private Task NavigateToAyarlarAsync() => GitAsync("ayarlar", "Ayarlar");
 
     [RelayCommand]
     private async Task LogoutAsync()

@@ -6,7 +6,7 @@ using CYRIVIA.Mobile.Services.Api;
 
 namespace CYRIVIA.Mobile.Genel.ViewModels;
 
-/// <summary>Onay Merkezi (dev faz 3) — onay bekleyen satınalma talepleri. Onayla/Reddet
+/// <summary>Onay Merkezi — onay bekleyen satınalma talepleri. Onayla/Reddet
 /// doğrudan talebe karar uygular, sonuç kullanıcıya bildirilir ve liste yenilenir.</summary>
 public partial class OnayMerkeziViewModel : ObservableObject
 {

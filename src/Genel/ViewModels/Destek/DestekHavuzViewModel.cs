@@ -7,8 +7,8 @@ using CYRIVIA.Mobile.Services.Api;
 namespace CYRIVIA.Mobile.Genel.ViewModels.Destek;
 
 /// <summary>
-/// Görev 4.1 — Destek Modülü Mobil Ekranı (Operasyon / Teknik tarafı): destek
-/// ekibi üyesinin iki sekmesi (§8.17.7, W4.1+W4.2):
+/// Destek Modülü Mobil Ekranı (Operasyon / Teknik tarafı): destek
+/// ekibi üyesinin iki sekmesi (§8.17.7):
 ///   • Bekleyen Havuz  — açık ATANMAMIŞ talepler (ortak havuz); "Üstlen".
 ///   • Üstlendiklerim  — bu üyenin üzerindeki açık çalışma kuyruğu; "Çözüldü".
 /// Üstlenme ve çözüm talep sahibine bildirilir.

@@ -6,8 +6,8 @@ using CYRIVIA.Mobile.Services.Api;
 namespace CYRIVIA.Mobile.Genel.ViewModels.Destek;
 
 /// <summary>
-/// Görev 4.1 — Destek Modülü Mobil Ekranı (Giriş Modülü): IT/Teknik talebi
-/// oluşturma (§8.17.5, W4.1). Gönderilen alanlar: Tip (IT/Teknik), Başlık,
+/// Destek Modülü Mobil Ekranı (Giriş Modülü): IT/Teknik talebi
+/// oluşturma (§8.17.5). Gönderilen alanlar: Tip (IT/Teknik), Başlık,
 /// Açıklama, Konum (opsiyonel), Öncelik.
 /// Gönderen = giriş yapan personel. Talep merkezi havuza gider (8.17.6)
 /// — başarıda toast + geri. İşlem Anahtarı ile tekrar-gönderim engelli.

@@ -5,7 +5,7 @@ using CYRIVIA.Mobile.Services;
 namespace CYRIVIA.Mobile.Genel.ViewModels.Destek;
 
 /// <summary>
-/// Görev 4.1 — Destek Modülü Mobil Ekranı (Giriş Modülü): Destek paneli
+/// Destek Modülü Mobil Ekranı (Giriş Modülü): Destek paneli
 /// (DestekPanelPage ViewModel'i).
 /// </summary>
 public partial class DestekPanelViewModel : ObservableObject
