@@ -138,7 +138,7 @@ public partial class GenelLoginViewModel : ObservableObject
             if (kaldirilmis)
                 await ToastHelper.Bilgi("Başlangıç modülü tercihinize erişiminiz kalktı — panoda kaldınız.");
         }
-        catch (Exception lex) { _ = lex; /* başlangıç modülü geçişi login'i bozmasın */ }
+        catch { /* başlangıç modülü geçişi login'i bozmasın */ }
     }
 
     public string ThemeLabel => CYRIVIA.Mobile.Services.ThemeService.Label;

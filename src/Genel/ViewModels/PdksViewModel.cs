@@ -61,7 +61,7 @@ public partial class PdksViewModel : ObservableObject
             VardiyaAdi = d.VardiyaAdi;
             GecUyarisi = d.GecDakika > 0 ? $"{d.GecDakika} dk geç" : null;
             CalismaMetni = d.CalismaSaati > 0 ? $"{d.CalismaSaati:0.##} saat" : null;
-            GirisBekleniyor = d.AcikGeceKaydi ? (bool?)false : d.GirisZamani == null ? (bool?)true : d.CikisZamani == null ? (bool?)false : null;
+            GirisBekleniyor = d.AcikGeceKaydi ? false : d.GirisZamani == null ? true : d.CikisZamani == null ? false : null;
 
             // Vardiya hatırlatıcısını bugünkü vardiyaya göre planla
             await _hatirlatici.PlanlaAsync(d.VardiyaBaslangic, d.VardiyaBitis, d.GirisZamani, d.CikisZamani != null);
